@@ -102,7 +102,7 @@ namespace DNetHost
             // The false argument means a missing subkey does not throw.
             rk.DeleteSubKey("Control", false);
             RegistryKey ctrl = rk.OpenSubKey("InprocServer32", true);
-            rk.DeleteSubKey("CodeBase", false);
+            ctrl.DeleteValue("CodeBase", false);
             rk.Close();
         }
     }

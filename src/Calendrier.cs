@@ -75,7 +75,7 @@ namespace DNetHost
 
         public void ClearBoldedDates()
         {
-            monthCalendar1.BoldedDates = null;
+            monthCalendar1.BoldedDates = new DateTime[0];
         }
 
         public void Suspend_Layout()

@@ -1,4 +1,4 @@
-using OxFtpClient;
+using static DNetHost.OxFtpClient;
 using System;
 using System.Runtime.InteropServices;
 

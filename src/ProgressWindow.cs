@@ -1,4 +1,4 @@
-using OxFtpClient;
+using static DNetHost.OxFtpClient;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -77,7 +77,7 @@ namespace DNetHost
                 using (dst = propties.Ftp.OpenWrite(propties.Operation.Dst))
                 {
                     src = new FileStream(propties.Operation.Src, FileMode.Open, FileAccess.Read);
-                    byte[] buffer = new byte[OxFtpClient.OxFtpClient.BUFFER_SIZE];
+                    byte[] buffer = new byte[OxFtpClient.BUFFER_SIZE];
                     int count = 0;
 
                     while ((count = src.Read(buffer, 0, buffer.Length)) > 0)
@@ -123,7 +123,7 @@ namespace DNetHost
                 using (src = propties.Ftp.OpenRead(propties.Operation.Src))
                 {
                     dst = new FileStream(propties.Operation.Dst, FileMode.Create, FileAccess.Write);
-                    byte[] buffer = new byte[OxFtpClient.OxFtpClient.BUFFER_SIZE];
+                    byte[] buffer = new byte[OxFtpClient.BUFFER_SIZE];
                     int count = 0;
 
                     while ((count = src.Read(buffer, 0, buffer.Length)) > 0)
