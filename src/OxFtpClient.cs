@@ -267,7 +267,7 @@ namespace DNetHost
             }
         }
 
-        public string LastError { get { return FtpProperties.LastError; } }
+        public string LastError { get { return FtpProperties == null ? ErrorMessage.NotInitialised : FtpProperties.LastError; } }
         /// <summary>
         /// Returns 0 when not initialised, 1 when not connected and 2 when connected. Also sets
         /// LastError to the matching text.
@@ -278,7 +278,6 @@ namespace DNetHost
             {
                 if (FtpProperties == null)
                 {
-                    FtpProperties.LastError = ErrorMessage.NotInitialised;
                     return 0;
                 }
                 if (FtpProperties.Ftp.IsConnected)

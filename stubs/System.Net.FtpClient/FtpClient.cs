@@ -1,6 +1,7 @@
 // Stand-in for System.Net.FtpClient, the FTP library that OxFtpClient and ProgressWindow were
 // written against and that no registry serves. Every call is handed on to FluentFTP, the same
 // library under its later name; only the members that DNetHost calls are here.
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
@@ -9,6 +10,11 @@ namespace System.Net.FtpClient
     public class FtpClient : IDisposable
     {
         private readonly FluentFTP.FtpClient client = new FluentFTP.FtpClient();
+
+        public FtpClient()
+        {
+            client.OnLogEvent = FtpTrace.Write;
+        }
 
         public string Host { get { return client.Host; } set { client.Host = value; } }
         public int Port { get { return client.Port; } set { client.Port = value; } }
@@ -80,14 +86,39 @@ namespace System.Net.FtpClient
         internal FluentFTP.FtpReply Reply { get { return reply; } }
     }
 
-    public class FtpCommandException : FluentFTP.FtpCommandException
+    /// <summary>
+    /// A failed reply, with the server's message.
+    /// </summary>
+    public class FtpCommandException : Exception
     {
-        public FtpCommandException(FtpReply reply) : base(reply.Reply) { }
+        public FtpCommandException(FtpReply reply) : base(reply.Reply.ErrorMessage) { }
     }
 
+    /// <summary>
+    /// The listeners that every client's conversation with its server is written to.
+    /// </summary>
     public static class FtpTrace
     {
-        public static void AddListener(TraceListener listener) { FluentFTP.FtpTrace.AddListener(listener); }
-        public static void RemoveListener(TraceListener listener) { FluentFTP.FtpTrace.RemoveListener(listener); }
+        private static readonly List<TraceListener> listeners = new List<TraceListener>();
+
+        public static void AddListener(TraceListener listener)
+        {
+            lock (listeners) listeners.Add(listener);
+        }
+
+        public static void RemoveListener(TraceListener listener)
+        {
+            lock (listeners) listeners.Remove(listener);
+        }
+
+        internal static void Write(FluentFTP.FtpTraceLevel level, string message)
+        {
+            lock (listeners)
+                foreach (TraceListener listener in listeners)
+                {
+                    listener.WriteLine(message);
+                    listener.Flush();
+                }
+        }
     }
 }
