@@ -92,7 +92,12 @@ namespace DNetHost
 
                 X509Certificate2 certX509 = GetMyValidCertificate(myCertificateName);
 
-                if (certX509 == null) return;
+                if (certX509 == null)
+                {
+                    sout.Close();
+                    File.Delete(targetPdfFileName);
+                    return;
+                }
 
                 sap.Certificate = DotNetUtilities.FromX509Certificate(certX509);
                 IExternalSignature pks = new X509Certificate2Signature(certX509, "SHA256");

@@ -192,15 +192,14 @@ namespace iTextSharp.text.pdf.security
             ICollection<ICrlClient> crlList, IOcspClient ocspClient, ITSAClient tsaClient, int estimatedSize, CryptoStandard sigtype)
         {
             PdfSharp.Pdf.PdfDocument document = PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(sap.Reader.Content), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify);
-            PdfSharp.Pdf.PdfPage page = document.Pages[sap.Page - 1];
-            double pageHeight = page.Height.Point;
             DigitalSignatureOptions options = new DigitalSignatureOptions
             {
                 Reason = sap.Reason,
                 Location = sap.Location,
                 ContactInfo = sap.Contact,
                 PageIndex = sap.Page - 1,
-                Rectangle = new XRect(sap.Rect.Left, pageHeight - sap.Rect.Top, sap.Rect.Right - sap.Rect.Left, sap.Rect.Top - sap.Rect.Bottom),
+                // PDFsharp takes the field's rectangle in PDF units from the page's lower left.
+                Rectangle = new XRect(sap.Rect.Left, sap.Rect.Bottom, sap.Rect.Right - sap.Rect.Left, sap.Rect.Top - sap.Rect.Bottom),
                 AppearanceHandler = new GraphicAppearance(sap.SignatureGraphic)
             };
             CmsSigner signer = new CmsSigner(externalSignature, chain.ToList(), sap.SignDate, estimatedSize > 0 ? estimatedSize : DefaultSignatureSize);
