@@ -104,8 +104,8 @@ namespace CustCtrlsVB
             return bars.Select(b => b.RowText).Distinct().ToList();
         }
 
-        private int TitleHeight { get { return title.Length == 0 ? 0 : Font.Height + 6; } }
-        private int HeaderTop { get { return TitleHeight; } }
+        // The header starts below the title, when there is one.
+        private int HeaderTop { get { return title.Length == 0 ? 0 : Font.Height + 6; } }
         private int HeaderHeight { get { return Or(DateFont).Height + Or(TimeFont).Height + 6; } }
         private int RowHeight { get { return Or(RowFont).Height + 8; } }
 
