@@ -123,10 +123,12 @@ namespace CustCtrlsVB
             return left + (int)Math.Round((date - FromDate).Ticks / span * (Width - 1 - left));
         }
 
-        private Rectangle BarBounds(Graphics g, BarInformation bar)
+        /// <summary>
+        /// left is where the time axis starts, rows the chart's rows in order.
+        /// </summary>
+        private Rectangle BarBounds(BarInformation bar, int left, List<string> rows)
         {
-            int left = RowLabelWidth(g);
-            int row = Rows().IndexOf(bar.RowText);
+            int row = rows.IndexOf(bar.RowText);
             int x1 = Math.Max(left, DateToX(bar.FromTime, left));
             int x2 = Math.Min(Width - 1, DateToX(bar.ToTime, left));
             int y = HeaderTop + HeaderHeight + row * RowHeight + 3;
@@ -136,8 +138,11 @@ namespace CustCtrlsVB
         private BarInformation BarAt(Point p)
         {
             if (FromDate >= ToDate) return null;
+            int left;
             using (Graphics g = CreateGraphics())
-                return bars.LastOrDefault(b => BarBounds(g, b).Contains(p));
+                left = RowLabelWidth(g);
+            List<string> rows = Rows();
+            return bars.LastOrDefault(b => BarBounds(b, left, rows).Contains(p));
         }
 
         #endregion
@@ -173,7 +178,7 @@ namespace CustCtrlsVB
                 }
                 foreach (BarInformation bar in bars)
                 {
-                    Rectangle r = BarBounds(g, bar);
+                    Rectangle r = BarBounds(bar, left, rows);
                     using (Brush fill = new SolidBrush(bar == hoverBar ? bar.HoverColor : bar.Color))
                         g.FillRectangle(fill, r);
                     g.DrawRectangle(Pens.Gray, r);
