@@ -65,8 +65,10 @@ namespace DNetHost
         { 
             get
             {
-                // Connects and disconnects on every read. Returns "Unable to connect" when the
-                // client is still not connected.
+                // Connects and disconnects on every read. Returns "Connection not initialised" before
+                // SetConnection and "Unable to connect" when the client is still not connected.
+                if (FtpProperties == null)
+                    return ErrorMessage.NotInitialised;
                 FtpProperties.Ftp.Connect();
                 if (!FtpProperties.Ftp.IsConnected)
                     return "Unable to connect";
@@ -91,7 +93,6 @@ namespace DNetHost
         {
             if (FtpProperties == null)
             {
-                FtpProperties.LastError = ErrorMessage.NotInitialised;
                 return;
             }
             try
@@ -106,6 +107,8 @@ namespace DNetHost
                 NativeWindow boater = new NativeWindow();
                 boater.AssignHandle(hwnd);
                 gauge.ShowDialog(boater);
+                gauge.Dispose();
+                boater.ReleaseHandle();
             }
             catch (Exception e)
             {
@@ -123,7 +126,6 @@ namespace DNetHost
         {
             if (FtpProperties == null)
             {
-                FtpProperties.LastError = ErrorMessage.NotInitialised;
                 return;
             }
             try
@@ -135,6 +137,8 @@ namespace DNetHost
                 NativeWindow boater = new NativeWindow();
                 boater.AssignHandle(hwnd);
                 gauge.ShowDialog(boater);
+                gauge.Dispose();
+                boater.ReleaseHandle();
             }
             catch (Exception e)
             {
@@ -150,7 +154,6 @@ namespace DNetHost
         {
             if (FtpProperties == null)
             {
-                FtpProperties.LastError = ErrorMessage.NotInitialised;
                 return;
             }
             try
@@ -187,13 +190,15 @@ namespace DNetHost
             {
                 if (FtpProperties != null)
                     FtpProperties.Ftp.Dispose();
-                // Detaches the listener added by LogToFile so FtpTrace stops writing to its file.
+                // Detaches the listener added by LogToFile and closes its file.
                 if (traceListener != null)
                 {
                     FtpTrace.RemoveListener(traceListener);
+                    traceListener.Close();
                     traceListener = null;
                 }
-                FtpProperties.LastError = ErrorMessage.OK;
+                if (FtpProperties != null)
+                    FtpProperties.LastError = ErrorMessage.OK;
             }
             catch (Exception e)
             {
@@ -203,9 +208,8 @@ namespace DNetHost
 
         public void Execute(String command)
         {
-            if (FtpProperties.Ftp == null)
+            if (FtpProperties == null)
             {
-                FtpProperties.LastError = ErrorMessage.NotInitialised;
                 return;
             }
             try
@@ -229,9 +233,8 @@ namespace DNetHost
         /// <param name="file">Le nom du fichier</param>
         public void DeleteFile(String file)
         {
-            if (FtpProperties.Ftp == null)
+            if (FtpProperties == null)
             {
-                FtpProperties.LastError = ErrorMessage.NotInitialised;
                 return;
             }
             try
@@ -251,9 +254,8 @@ namespace DNetHost
         /// <param name="path">Le nom du répertoire</param>
         public void DeleteRep(String path)
         {
-            if (FtpProperties.Ftp == null)
+            if (FtpProperties == null)
             {
-                FtpProperties.LastError = ErrorMessage.NotInitialised;
                 return;
             }
             try

@@ -188,6 +188,15 @@ namespace DNetHost.Tests
             OxFtpClient ftp = new OxFtpClient();
             Assert.Equal(0, ftp.Status);
             Assert.Equal("Connection not initialised", ftp.LastError);
+            Assert.Equal("Connection not initialised", ftp.Capabilities);
+            ftp.Put("a", "a", "");
+            ftp.Get("a", "a", "");
+            ftp.GetListing("/");
+            ftp.Execute("NOOP");
+            ftp.DeleteFile("a");
+            ftp.DeleteRep("a");
+            ftp.Disconnect();
+            Assert.Equal("Connection not initialised", ftp.LastError);
 
             ftp = Client("wrong");
             ftp.Execute("NOOP");
