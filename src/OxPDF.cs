@@ -61,10 +61,11 @@ namespace DNetHost
             string targetPdfFileName = pdfFileName.Substring(0, pdfFileName.LastIndexOf('.')) + "-signed" +
                    pdfFileName.Substring(pdfFileName.LastIndexOf('.'));
 
+            FileStream sout = null;
             try
             {
                 PdfReader reader = new PdfReader(pdfFileName);
-                FileStream sout = new FileStream(targetPdfFileName, FileMode.Create);
+                sout = new FileStream(targetPdfFileName, FileMode.Create);
 
                 // '\0' keeps the PDF version of the source file.
                 PdfStamper st = PdfStamper.CreateSignature(reader, sout, '\0');
@@ -87,7 +88,8 @@ namespace DNetHost
                 sap.SignatureGraphic = iTextSharp.text.Image.GetInstance(image);
 
                 // This chain is embedded in the signature. The signing key comes from the separate
-                // lookup below, and both lookups match by the same CN substring.
+                // lookup below, and both lookups match by the same CN substring; the chain is then cut
+                // to start at the signing certificate.
                 IList<X509Certificate> certs = ReadMyCertificatesStore(myCertificateName);
 
                 X509Certificate2 certX509 = GetMyValidCertificate(myCertificateName);
@@ -100,6 +102,8 @@ namespace DNetHost
                 }
 
                 sap.Certificate = DotNetUtilities.FromX509Certificate(certX509);
+                while (!certs[0].Equals(sap.Certificate))
+                    certs.RemoveAt(0);
                 IExternalSignature pks = new X509Certificate2Signature(certX509, "SHA256");
 
                 // An estimated size of 0 lets iText choose the space reserved for the signature.
@@ -119,6 +123,8 @@ namespace DNetHost
             catch(Exception e)
             { 
                 // Removes a partly written output file.
+                if (sout != null)
+                    sout.Close();
                 File.Delete(targetPdfFileName);
 
                 throw e;
@@ -137,12 +143,13 @@ namespace DNetHost
             FileStream certFile = new FileStream(certFileName, FileMode.Open);
             FileStream signPdfFile = new FileStream(targetPdfFileName, FileMode.Create);
 
-            Pkcs12Store pk12 = new Pkcs12Store(certFile, certPassword.ToCharArray());
-            string alias = "";
-            IList<X509Certificate> chain = new List<X509Certificate>();
-
             try
             {
+                Pkcs12Store pk12 = new Pkcs12Store(certFile, certPassword.ToCharArray());
+                certFile.Close();
+                string alias = "";
+                IList<X509Certificate> chain = new List<X509Certificate>();
+
                 // If no entry holds a private key, alias stays empty, signing fails below and the
                 // catch removes the output.
                 foreach (string a in pk12.Aliases)
@@ -184,6 +191,8 @@ namespace DNetHost
             }
             catch (Exception e)
             {
+                certFile.Close();
+                signPdfFile.Close();
                 File.Delete(targetPdfFileName);
 
                 throw e;
@@ -238,10 +247,14 @@ namespace DNetHost
                 if ((name == null) || (certificat.Subject.IndexOf("CN=" + name) != -1))
                 {
                     if ((DateTime.Now < certificat.NotAfter) && (DateTime.Now > certificat.NotBefore))
+                    {
+                        store.Close();
                         return certificat;
+                    }
                 }
             }
 
+            store.Close();
             return null;
         }
     }

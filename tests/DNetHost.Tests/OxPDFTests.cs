@@ -111,6 +111,21 @@ namespace DNetHost.Tests
             }
         }
 
+        /// <summary>
+        /// Adds expired certificates of the same name until the store lists one ahead of the
+        /// valid one, as after a renewal.
+        /// </summary>
+        private void WithExpiredFirst(string name, Action test)
+        {
+            WithStoreCertificate(Pkcs12(name, DateTime.Now.AddDays(-10), DateTime.Now.AddDays(-1)), () =>
+            {
+                if (OxPDF.ReadMyCertificatesStore(name)[0].IsValidNow)
+                    WithExpiredFirst(name, test);
+                else
+                    test();
+            });
+        }
+
         private static void AssertSigned(string pdf, string name, int page, string rectangle)
         {
             string report = Run("pdfsig", pdf);
@@ -145,12 +160,28 @@ namespace DNetHost.Tests
         }
 
         [Fact]
+        public void SignWithTheValidCertificateOfARenewal()
+        {
+            string name = "DNetHost Renewed " + Guid.NewGuid().ToString("N");
+            string pdf = Pdf(1);
+            WithStoreCertificate(Pkcs12(name, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1)), () => WithExpiredFirst(name, () =>
+            {
+                new OxPDF().Sign(pdf, name, "", "", "", "", 0, 0, 0, 0, 0, 0);
+                AssertSigned(pdf, name, 1, "[ 20 20 150 80 ]");
+            }));
+        }
+
+        [Fact]
         public void Sign2WithAPkcs12FileAtTheRectangleThatSignLastStored()
         {
             string name = "DNetHost P12 " + Guid.NewGuid().ToString("N");
-            string pdf = Pdf(1);
+            string pdf = Pdf(1), p12 = Pkcs12(name, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1));
             new OxPDF().Sign(Pdf(1), "No Such Signer", "", "", "", "", 1, 10, 15, 100, 50, 0);
-            OxPDF.Sign2(pdf, Pkcs12(name, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1)), "secret", "Reason", "Contact", "Location");
+            OxPDF.Sign2(pdf, p12, "secret", "Reason", "Contact", "Location");
+            AssertSigned(pdf, name, 1, "[ 10 15 100 50 ]");
+            // The PKCS#12 file is free again for the next signature.
+            pdf = Pdf(1);
+            OxPDF.Sign2(pdf, p12, "secret", "Reason", "Contact", "Location");
             AssertSigned(pdf, name, 1, "[ 10 15 100 50 ]");
         }
 
