@@ -103,6 +103,7 @@ namespace DNetHost
             rk.DeleteSubKey("Control", false);
             RegistryKey ctrl = rk.OpenSubKey("InprocServer32", true);
             ctrl.DeleteValue("CodeBase", false);
+            ctrl.Close();
             rk.Close();
         }
     }
