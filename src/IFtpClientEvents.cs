@@ -1,4 +1,3 @@
-using static DNetHost.OxFtpClient;
 using System;
 using System.Runtime.InteropServices;
 
