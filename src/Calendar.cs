@@ -7,7 +7,7 @@ using System.Windows.Forms;
 namespace DNetHost
 {
     [ComVisible(false)]
-    public delegate void DNetEventRButtonUp(int a, string txt, string lbl, string serie);
+    public delegate void DNetEventRButtonUp(int col, string lbl, string val, string serie);
     [ComVisible(false)]
     public delegate void DNetEventBarChanged(int index);
     [ComVisible(false)]

@@ -104,11 +104,11 @@ namespace DNetHost
                 IntPtr hwnd = GetActiveWindow();
                 // NativeWindow wraps the raw handle so ShowDialog can take it as owner. The call
                 // blocks until the window closes.
-                NativeWindow boater = new NativeWindow();
-                boater.AssignHandle(hwnd);
-                gauge.ShowDialog(boater);
+                NativeWindow owner = new NativeWindow();
+                owner.AssignHandle(hwnd);
+                gauge.ShowDialog(owner);
                 gauge.Dispose();
-                boater.ReleaseHandle();
+                owner.ReleaseHandle();
             }
             catch (Exception e)
             {
@@ -134,11 +134,11 @@ namespace DNetHost
                 FtpProperties.Operation = new FtpOperation("get", file, dest, text);
                 gauge = new ProgressWindow(FtpProperties);
                 IntPtr hwnd = GetActiveWindow();
-                NativeWindow boater = new NativeWindow();
-                boater.AssignHandle(hwnd);
-                gauge.ShowDialog(boater);
+                NativeWindow owner = new NativeWindow();
+                owner.AssignHandle(hwnd);
+                gauge.ShowDialog(owner);
                 gauge.Dispose();
-                boater.ReleaseHandle();
+                owner.ReleaseHandle();
             }
             catch (Exception e)
             {

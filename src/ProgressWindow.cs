@@ -67,16 +67,16 @@ namespace DNetHost
         private void PutTransfert(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker bw = (BackgroundWorker)sender;
-            OxFtpProperties propties = (OxFtpProperties)e.Argument;
+            OxFtpProperties properties = (OxFtpProperties)e.Argument;
 
             Stream dst = null;
             Stream src = null;
 
             try
             {
-                using (dst = propties.Ftp.OpenWrite(propties.Operation.Dst))
+                using (dst = properties.Ftp.OpenWrite(properties.Operation.Dst))
                 {
-                    src = new FileStream(propties.Operation.Src, FileMode.Open, FileAccess.Read);
+                    src = new FileStream(properties.Operation.Src, FileMode.Open, FileAccess.Read);
                     byte[] buffer = new byte[OxFtpClient.BUFFER_SIZE];
                     int count = 0;
 
@@ -113,16 +113,16 @@ namespace DNetHost
         private void GetTransfert(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker bw = (BackgroundWorker)sender;
-            OxFtpProperties propties = (OxFtpProperties)e.Argument;
+            OxFtpProperties properties = (OxFtpProperties)e.Argument;
 
             Stream dst = null;
             Stream src = null;     
 
             try
             {
-                using (src = propties.Ftp.OpenRead(propties.Operation.Src))
+                using (src = properties.Ftp.OpenRead(properties.Operation.Src))
                 {
-                    dst = new FileStream(propties.Operation.Dst, FileMode.Create, FileAccess.Write);
+                    dst = new FileStream(properties.Operation.Dst, FileMode.Create, FileAccess.Write);
                     byte[] buffer = new byte[OxFtpClient.BUFFER_SIZE];
                     int count = 0;
 
