@@ -94,7 +94,7 @@ namespace CustCtrlsVB
 
         #region Layout
 
-        private Font Or(Font font)
+        private Font FontOrDefault(Font font)
         {
             return font ?? Font;
         }
@@ -106,14 +106,14 @@ namespace CustCtrlsVB
 
         // The header starts below the title, when there is one.
         private int HeaderTop { get { return title.Length == 0 ? 0 : Font.Height + 6; } }
-        private int HeaderHeight { get { return Or(DateFont).Height + Or(TimeFont).Height + 6; } }
-        private int RowHeight { get { return Or(RowFont).Height + 8; } }
+        private int HeaderHeight { get { return FontOrDefault(DateFont).Height + FontOrDefault(TimeFont).Height + 6; } }
+        private int RowHeight { get { return FontOrDefault(RowFont).Height + 8; } }
 
         private int RowLabelWidth(Graphics g)
         {
             float width = 60;
             foreach (string row in Rows())
-                width = Math.Max(width, g.MeasureString(row, Or(RowFont)).Width + 10);
+                width = Math.Max(width, g.MeasureString(row, FontOrDefault(RowFont)).Width + 10);
             return (int)Math.Ceiling(width);
         }
 
@@ -173,7 +173,7 @@ namespace CustCtrlsVB
                 for (int i = 0; i < rows.Count; i++)
                 {
                     int y = top + i * RowHeight;
-                    g.DrawString(rows[i], Or(RowFont), text, 3, y + 4);
+                    g.DrawString(rows[i], FontOrDefault(RowFont), text, 3, y + 4);
                     g.DrawLine(grid, 0, y + RowHeight, Width, y + RowHeight);
                 }
                 foreach (BarInformation bar in bars)
@@ -195,7 +195,7 @@ namespace CustCtrlsVB
             bool byDay = (ToDate - FromDate).TotalDays < 62;
             DateTime column = byDay ? FromDate.Date : new DateTime(FromDate.Year, FromDate.Month, 1);
             string upper = null;
-            int timeTop = HeaderTop + Or(DateFont).Height + 3;
+            int timeTop = HeaderTop + FontOrDefault(DateFont).Height + 3;
             while (column < ToDate)
             {
                 DateTime next = byDay ? column.AddDays(1) : column.AddMonths(1);
@@ -203,10 +203,10 @@ namespace CustCtrlsVB
                 string label = byDay ? column.ToString("MMMM yyyy") : column.ToString("yyyy");
                 if (label != upper)
                 {
-                    g.DrawString(label, Or(DateFont), text, x + 2, HeaderTop + 2);
+                    g.DrawString(label, FontOrDefault(DateFont), text, x + 2, HeaderTop + 2);
                     upper = label;
                 }
-                g.DrawString(byDay ? column.Day.ToString() : column.ToString("MMM"), Or(TimeFont), text, x + 2, timeTop);
+                g.DrawString(byDay ? column.Day.ToString() : column.ToString("MMM"), FontOrDefault(TimeFont), text, x + 2, timeTop);
                 g.DrawLine(grid, x, timeTop, x, Height);
                 column = next;
             }
