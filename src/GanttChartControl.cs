@@ -161,7 +161,7 @@ namespace DNetHost
         public void SetRowFont(String familyName, int size, int bold)
         {
             // size is in points. Any non-zero bold value selects bold.
-            ganttChart1.RowFont = new Font(familyName, (float)size, bold == 0 ? FontStyle.Regular : FontStyle.Bold);
+            ganttChart1.RowFont = new Font(familyName, size, bold == 0 ? FontStyle.Regular : FontStyle.Bold);
         }
 
         public void Test()

@@ -55,10 +55,7 @@ namespace DNetHost
                 if (svr.GetLength(0) > 1)
                     Int32.TryParse(svr[1], out port);
             }
-            if (port == 0)
-                FtpProperties = new OxFtpProperties(server, user, password, 0);
-            else
-                FtpProperties = new OxFtpProperties(server, user, password, port);
+            FtpProperties = new OxFtpProperties(server, user, password, port);
         }
 
         public String Capabilities 
@@ -218,7 +215,7 @@ namespace DNetHost
                 // Turns a failed reply into an exception so its message reaches LastError like any
                 // other failure.
                 if (!reply.Success)
-                    throw new System.Net.FtpClient.FtpCommandException(reply);
+                    throw new FtpCommandException(reply);
                 FtpProperties.LastError = ErrorMessage.OK;
             }
             catch (Exception e)
@@ -338,7 +335,7 @@ namespace DNetHost
                 User = user;
                 Password = password;
                 LastError = "";
-                Ftp = new System.Net.FtpClient.FtpClient();
+                Ftp = new FtpClient();
                 Ftp.Host = server;
                 // A port of 0 leaves FtpClient's default port in place.
                 if (port != 0) 

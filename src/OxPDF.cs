@@ -240,7 +240,6 @@ namespace DNetHost
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
            
             store.Open(OpenFlags.OpenExistingOnly);
-            X509Certificate2Collection coll = new X509Certificate2Collection();
 
             foreach (X509Certificate2 certificat in store.Certificates)
             {
