@@ -113,7 +113,7 @@ namespace DNetHost
             {
                 dt = DateTime.ParseExact(date, format, null);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return DateTime.Today;
             }

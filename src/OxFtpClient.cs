@@ -52,7 +52,7 @@ namespace DNetHost
             {
                 String[] svr = server.Split(new char[] { ':' });
                 server = svr[0];
-                if (svr.GetLength(0) > 1)
+                if (svr.Length > 1)
                     Int32.TryParse(svr[1], out port);
             }
             FtpProperties = new OxFtpProperties(server, user, password, port);
